@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+namespace Providers
+{
+    public class SortSearchResultsByTitle : IComparer<ISearchResultViewModel>
+    {
+        public int Compare(ISearchResultViewModel item1, ISearchResultViewModel item2)
+        {
+            // Case-insensitive title order; the shown code does nothing of its own for null items.
+            var result = string.Compare(item1.Title,item2.Title, true);
+            return result;
+        }
+    }
+}
