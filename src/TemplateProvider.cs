@@ -108,7 +108,7 @@ namespace Providers
                 OnlineSearch = CyrofenContentProvider.NewTemplateSearch(null);
                 OnlineSearch.AssetFilterList = assetTypeList;
 
-                (CyrofenContentProvider as PropertyChangeNotifier).PropertyChanged +=
+                (CyrofenContentProvider as SearchDataSource).PropertyChanged +=
                     new PropertyChangedEventHandler(OnContentProviderPropertyChanged);
 
                 // Covers the case where the online provider is already available at construction.

@@ -68,7 +68,7 @@ namespace Providers
                 m_Provider.OnlineSearch.ProgressChanged += OnProgressChanged;
                 m_Provider.OnlineSearch.Results.CollectionChanged += OnSearchWorkerCollectionChanged;
 
-                (m_Provider.CyrofenContentProvider as PropertyChangeNotifier).PropertyChanged += OnOnlineCategoryCacheChanged;
+                (m_Provider.CyrofenContentProvider as SearchDataSource).PropertyChanged += OnOnlineCategoryCacheChanged;
             }
             m_Provider.LocalSearch.ProgressChanged += OnProgressChanged;
             m_Provider.LocalSearch.Results.CollectionChanged += OnSearchWorkerCollectionChanged;
@@ -86,7 +86,7 @@ namespace Providers
                 m_Provider.OnlineSearch.ProgressChanged -= OnProgressChanged;
                 m_Provider.OnlineSearch.Results.CollectionChanged -= OnSearchWorkerCollectionChanged;
 
-                (m_Provider.CyrofenContentProvider as PropertyChangeNotifier).PropertyChanged -= OnOnlineCategoryCacheChanged;
+                (m_Provider.CyrofenContentProvider as SearchDataSource).PropertyChanged -= OnOnlineCategoryCacheChanged;
             }
             m_Provider.LocalSearch.ProgressChanged -= OnProgressChanged;
             m_Provider.LocalSearch.Results.CollectionChanged -= OnSearchWorkerCollectionChanged;

@@ -1,10 +1,7 @@
 using System;
 using System.Windows;
 
-using DragDrop = PresentationFramework.ExtendedDragDrop;
 
-using CMDUtils = CMD.Utils;
-using CLIB = Cyrofen.Utilities.COMCore;
 using Cyrofen.Utilities;
 
 namespace Providers
@@ -169,7 +166,7 @@ namespace Providers
             props.Location = WebsiteUrl;
             props.Descr = Description;
             // FindProviderById is assumed to succeed; a null result would throw on Title.
-            IProvider provider = CMDUtils.SearchProviders.Instance.FindProviderById(ProviderID);
+            IProvider provider = SearchProviders.Instance.FindProviderById(ProviderID);
             props.Provider = provider.Title;
             props.thumbnailUri = Thumbnail.ToString();
         }

@@ -1,0 +1,9 @@
+namespace Providers
+{
+    /// <summary>
+    /// The state of one transfer of items.
+    /// </summary>
+    public interface ITransferContext
+    {
+    }
+}

@@ -1,0 +1,6 @@
+// Stand-in for WMI (System.Management): Win32_LogicalDisk instances come from the file named by the
+// environment variable WMI_LOGICAL_DISKS, one drive a line: DeviceID|DriveType|VolumeName.
+namespace System.Management
+{
+    public delegate void EventArrivedEventHandler(object sender, EventArrivedEventArgs e);
+}

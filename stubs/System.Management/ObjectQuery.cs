@@ -1,0 +1,17 @@
+// Stand-in for WMI (System.Management): Win32_LogicalDisk instances come from the file named by the
+// environment variable WMI_LOGICAL_DISKS, one drive a line: DeviceID|DriveType|VolumeName.
+namespace System.Management
+{
+    /// <summary>
+    /// A WQL query.
+    /// </summary>
+    public class ObjectQuery
+    {
+        public ObjectQuery(string queryString)
+        {
+            QueryString = queryString;
+        }
+
+        public string QueryString { get; private set; }
+    }
+}
