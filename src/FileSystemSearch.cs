@@ -121,34 +121,17 @@ namespace Providers
         }
 
         /// <summary>
-        /// Every token is in the name (* and *.* match all); a file also passes the asset type and
-        /// category filters.
+        /// Every token is in the name; a file also passes the asset type and category filters.
         /// </summary>
         private bool Matches(string path)
         {
             string name = Path.GetFileName(path);
-            string[] tokens = Tokens;
-            if (tokens == null || string.Compare(name, FileSystemProvider.MetaDataFileName, true) == 0)
+            if (!MatchesKeywords(name) || string.Compare(name, FileSystemProvider.MetaDataFileName, true) == 0)
                 return false;
-            foreach (string token in tokens)
-            {
-                if (token != "*" && token != "*.*" && name.IndexOf(token, StringComparison.OrdinalIgnoreCase) < 0)
-                    return false;
-            }
             if (Directory.Exists(path))
                 return IncludeFolders;
-
-            if (AssetFilterList != null && AssetFilterList.Count > 0 &&
-                !AssetFilterList.Contains(new FileSystemItem(path).AssetType))
-                return false;
-            if (string.IsNullOrEmpty(TemplateType) && string.IsNullOrEmpty(TemplateIndustry) &&
-                (SubTypeFilterList == null || SubTypeFilterList.Count == 0))
-                return true;
-            CachedMetaData metaData = m_provider.GetCachedMetaData(path);
-            return metaData != null &&
-                (string.IsNullOrEmpty(TemplateType) || metaData.Template_Type == TemplateType) &&
-                (string.IsNullOrEmpty(TemplateIndustry) || metaData.Template_Industry == TemplateIndustry) &&
-                (SubTypeFilterList == null || SubTypeFilterList.Count == 0 || SubTypeFilterList.Contains(metaData.AssetSubType));
+            return MatchesFilters(new FileSystemItem(path).AssetType, () => m_provider.GetCachedMetaData(path),
+                TemplateType, TemplateIndustry);
         }
     }
 }

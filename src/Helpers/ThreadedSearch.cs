@@ -138,6 +138,41 @@ namespace Providers.Helpers
             Progress = 0;
         }
 
+        /// <summary>
+        /// Every token is in the text, ignoring case; * and *.* match all. False without Keywords.
+        /// </summary>
+        protected bool MatchesKeywords(string text)
+        {
+            string[] tokens = Tokens;
+            if (tokens == null)
+                return false;
+            foreach (string token in tokens)
+            {
+                if (token != "*" && token != "*.*" && text.IndexOf(token, StringComparison.OrdinalIgnoreCase) < 0)
+                    return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The asset type filter, then the category and sub-type filters against the item's cached
+        /// metadata, which is only asked for when one of them is set.
+        /// </summary>
+        protected bool MatchesFilters(AssetType assetType, Func<CachedMetaData> getMetaData,
+            string templateType, string templateIndustry)
+        {
+            if (AssetFilterList != null && AssetFilterList.Count > 0 && !AssetFilterList.Contains(assetType))
+                return false;
+            bool bSubTypeFilter = SubTypeFilterList != null && SubTypeFilterList.Count > 0;
+            if (string.IsNullOrEmpty(templateType) && string.IsNullOrEmpty(templateIndustry) && !bSubTypeFilter)
+                return true;
+            CachedMetaData metaData = getMetaData();
+            return metaData != null &&
+                (string.IsNullOrEmpty(templateType) || metaData.Template_Type == templateType) &&
+                (string.IsNullOrEmpty(templateIndustry) || metaData.Template_Industry == templateIndustry) &&
+                (!bSubTypeFilter || SubTypeFilterList.Contains(metaData.AssetSubType));
+        }
+
         public virtual void ListenForChanges(bool bListen)
         {
         }
