@@ -258,7 +258,7 @@ namespace Providers
                                     KeyMap.Add(sVolumeName, sVolumePath);
                                 }
                                 // add special case - "Cyrofen Content" Volume Label is not reported correctly on some machines
-                                else if (sSubKey == sedStArtStr
+                                else if (string.Compare(sSubKey, sedStArtStr, true) == 0
                                         && !KeyMap.ContainsKey(sedStArtStr))
                                 {
                                     KeyMap.Add(sedStArtStr, sVolumePath);
