@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -30,6 +31,48 @@ namespace Providers.Tests
             Assert.Null(search.Keywords);
             Assert.Empty(search.Results);
             Assert.Equal(0, search.Progress);
+        }
+
+        private static string[] Run(ISearch search, string keywords)
+        {
+            search.Keywords = keywords;
+            search.StartSearch(true);
+            WaitFor(() => !search.Running);
+            return search.Results.Select(result => result.Title).OrderBy(title => title).ToArray();
+        }
+
+        [Fact]
+        public void RootsTokensFoldersAndFilters()
+        {
+            string folder = NewFolder();
+            CachedMetaData card = Template("Cards", "Retail");
+            card.AssetSubType = "Greeting";
+            Write(folder, new Dictionary<string, CachedMetaData> { { "Birthday Card.cdt", card }, { "Sub/Sale Flyer.cdt", Template("Flyers", "Retail") } },
+                "Beach.jpg");
+            FileSystemProvider provider = new FileSystemProvider(folder);
+            SearchProviders.Instance.LocalSearchProvider = provider;
+
+            ITemplateSearch search = (ITemplateSearch)provider.NewSearch(new FileSystemFolder(folder));
+            Assert.Equal(new[] { "Beach.jpg", "Birthday Card.cdt" }, Run(search, "*.*"));
+            search.IncludeFolders = true;
+            Assert.Equal(new[] { "Beach.jpg", "Birthday Card.cdt", "Sub" }, Run(search, "*"));
+            Assert.Equal(new[] { "Birthday Card.cdt" }, Run(search, "card BIRTH"));
+
+            search.IncludeFolders = false;
+            search.Recursive = true;
+            search.AssetFilterList = new List<AssetType> { AssetType.Template };
+            Assert.Equal(new[] { "Birthday Card.cdt", "Sale Flyer.cdt" }, Run(search, "*.*"));
+            search.MaxNumResultsToGet = 1;
+            Assert.Single(Run(search, "*.*"));
+            search.MaxNumResultsToGet = 0;
+            search.TemplateIndustry = "Retail";
+            search.SubTypeFilterList = new List<string> { "Greeting" };
+            Assert.Equal(new[] { "Birthday Card.cdt" }, Run(search, "*.*"));
+
+            ISearch library = provider.NewSearch(null);
+            library.MultipleSearchFolders = new List<ISearchFolder> { new FileSystemFolder(Path.Combine(folder, "Sub")) };
+            Assert.Equal(new[] { "Sale Flyer.cdt" }, Run(library, "*.*"));
+            Assert.Equal(new[] { "Beach.jpg", "Birthday Card.cdt" }, Run(provider.NewSearch(null), "*.*"));
         }
     }
 }

@@ -157,5 +157,34 @@ namespace Providers.Tests
             Assert.True(blend.IsContentOnlineIconVisible && blend.CanNavigateTo);
             Assert.False(blend.IsDraggable || blend.SupportsActionPopup);
         }
+
+        [Fact]
+        public void WebSearchScopeRecursionHiddenItemsAndOrder()
+        {
+            CyrofenContentSearchProvider online = m_service.NewProvider();
+            ISearch templates = online.NewSearch(online.Items.First(item => item.Title == "Templates") as WebItemFolder);
+            Func<ISearch, string, string[]> run = (search, keywords) =>
+            {
+                search.Keywords = keywords;
+                search.StartSearch(true);
+                WaitFor(() => !search.Running);
+                return search.Results.Select(result => result.Title).ToArray();
+            };
+            Assert.Equal(new[] { "Sale Flyer" }, run(templates, "*.*"));
+            templates.Recursive = true;
+            templates.SortOrder = new SortSearchResultsByTitle();
+            Assert.Equal(new[] { "Birthday Card", "Sale Flyer", "Wedding Card" }, run(templates, "*.*"));
+            Assert.Equal(new[] { "Wedding Card" }, run(templates, "wed card"));
+
+            ISearch all = online.NewSearch(null);
+            Assert.DoesNotContain("Beach", run(all, "*.*"));
+            all.IncludeNonBrowsable = true;
+            all.IncludeFolders = true;
+            Assert.Equal(6, run(all, "*.*").Length);
+
+            online.IsAvailable = false;
+            Assert.Empty(run(all, "*.*"));
+            Assert.Equal(100, all.Progress);
+        }
     }
 }
