@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 
-
 using Cyrofen.Utilities;
 
 namespace Providers

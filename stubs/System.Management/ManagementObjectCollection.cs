@@ -17,11 +17,6 @@ namespace System.Management
             m_objects = objects;
         }
 
-        public int Count
-        {
-            get { return m_objects.Count; }
-        }
-
         public IEnumerator GetEnumerator()
         {
             return m_objects.GetEnumerator();
