@@ -37,11 +37,6 @@ namespace Providers.Tests
             return search;
         }
 
-        private static string[] Uris(ISearch search)
-        {
-            return search.Results.Select(result => result.URI).OrderBy(uri => uri).ToArray();
-        }
-
         [Fact]
         public void OnlineCategoriesJoinAfterProviderIsAvailable()
         {
@@ -65,16 +60,13 @@ namespace Providers.Tests
             string onlineWedding = m_service.Url + "files/" + ContentService.Wedding + ".cdt";
 
             ITemplateSearch search = Search(provider, "*", SearchSource.LocalAndOnline);
-            WaitFor(() => search.Progress == 100 && search.Results.Count == 2);
-            Assert.Equal(new[] { localBirthday, onlineWedding }.OrderBy(uri => uri), Uris(search));
+            WaitForUris(search, localBirthday, onlineWedding);
 
             ITemplateSearch cached = Search(provider, "*.*", SearchSource.LocalAndOnline);
-            WaitFor(() => cached.Progress == 100 && cached.Results.Count == 2);
-            Assert.Equal(new[] { localBirthday, onlineWedding }.OrderBy(uri => uri), Uris(cached));
+            WaitForUris(cached, localBirthday, onlineWedding);
 
             ITemplateSearch local = Search(provider, "*.*", SearchSource.LocalOnly);
-            WaitFor(() => local.Progress == 100 && local.Results.Count == 2);
-            Assert.Equal(new[] { localBirthday, Path.Combine(m_user, ContentService.Wedding + ".cdt") }.OrderBy(uri => uri), Uris(local));
+            WaitForUris(local, localBirthday, Path.Combine(m_user, ContentService.Wedding + ".cdt"));
         }
 
         [Fact]
@@ -86,9 +78,7 @@ namespace Providers.Tests
             Assert.False(online.IsAvailable);
 
             ITemplateSearch search = Search(new TemplateProvider { FileFormatVersionSupported = 12 }, "*", SearchSource.LocalAndOnline);
-            WaitFor(() => search.Progress == 100 && search.Results.Count == 2);
-            Assert.Equal(2, search.Results.Count);
-            Assert.All(Uris(search), uri => Assert.StartsWith(m_user, uri));
+            WaitForUris(search, Path.Combine(m_user, ContentService.Birthday + ".cdt"), Path.Combine(m_user, ContentService.Wedding + ".cdt"));
         }
 
         [Fact]
@@ -103,11 +93,12 @@ namespace Providers.Tests
             ISearch search = hybrid.NewSearch(folder, true);
             search.Keywords = "*";
             search.StartSearch(true);
-            WaitFor(() => search.Progress == 100 && search.Results.Count == 4);
+            string localBirthday = Path.Combine(m_user, ContentService.Birthday + ".cdt");
+            Func<ItemViewModel> birthday = () => search.Results.OfType<ItemViewModel>().FirstOrDefault(result => result.URI == localBirthday);
+            WaitFor(() => search.Progress == 100 && Uris(search).Length == 4 && birthday()?.ItemForSCI != null);
             Assert.Equal(new[] { ContentService.Birthday + ".cdt", ContentService.Wedding + ".cdt", "Menu.cdt", "Sale Flyer" },
-                search.Results.Select(result => result.Title).OrderBy(title => title));
-            ItemViewModel birthday = (ItemViewModel)search.Results.First(result => result.Title == ContentService.Birthday + ".cdt");
-            Assert.Equal("Birthday Card", birthday.ItemForSCI.Title);
+                Titles(search).OrderBy(title => title));
+            Assert.Equal("Birthday Card", birthday().ItemForSCI.Title);
 
             Assert.IsType<FileSystemSearch>(hybrid.NewSearch(new VirtualFolder { BaseProvider = m_local }, false));
             Assert.IsType<WebSearch>(hybrid.NewSearch(new VirtualFolder { BaseProvider = online }, false));

@@ -55,9 +55,8 @@ namespace Providers.Tests
         public void SearchByTypeFiltersDeduplicatesAndSortsOnceDone()
         {
             ITemplateSearch search = Search("Cards", null);
-            WaitFor(() => Titles(search).OrderBy(t => t).SequenceEqual(new[] { "Anniversary.cdt", "Birthday.cdt" }) && search.Progress == 100);
-            Assert.Equal(new[] { "Anniversary.cdt", "Birthday.cdt" }, Titles(search).OrderBy(t => t));
-            Assert.StartsWith(m_user, search.Results.Single(r => r.Title == "Birthday.cdt").URI);
+            WaitForUris(search, Path.Combine(m_user, "Anniversary.cdt"), Path.Combine(m_user, "Birthday.cdt"));
+            WaitFor(() => search.Progress == 100);
 
             search.StartSearch(true);
             WaitFor(() => !search.Running);
@@ -68,13 +67,10 @@ namespace Providers.Tests
         public void SearchByIndustryAndMyTemplates()
         {
             ITemplateSearch search = Search(null, "Retail");
-            WaitFor(() => Titles(search).Length == 2 && search.Progress == 100);
-            Assert.Equal(new[] { "Birthday.cdt", "Sale.cdt" }, Titles(search).OrderBy(t => t));
+            WaitForUris(search, Path.Combine(m_user, "Birthday.cdt"), Path.Combine(m_installed, "Flyers", "Sale.cdt"));
 
             ITemplateSearch mine = Search(MyTemplates, null);
-            WaitFor(() => Titles(mine).Length == 2 && mine.Progress == 100);
-            Assert.Equal(new[] { "Anniversary.cdt", "Birthday.cdt" }, Titles(mine).OrderBy(t => t));
-            Assert.All(mine.Results, result => Assert.StartsWith(m_user, result.URI));
+            WaitForUris(mine, Path.Combine(m_user, "Anniversary.cdt"), Path.Combine(m_user, "Birthday.cdt"));
         }
 
         [Fact]
@@ -90,12 +86,12 @@ namespace Providers.Tests
         public void TemplateCreatedWhileListeningShowsUp()
         {
             ITemplateSearch search = Search("Flyers", null);
-            WaitFor(() => Titles(search).Length == 1 && search.Progress == 100);
+            string sale = Path.Combine(m_installed, "Flyers", "Sale.cdt");
+            WaitForUris(search, sale);
 
             WriteMetaData(m_user, new Dictionary<string, CachedMetaData> { { "Menu.cdt", Template("Flyers", "Food") } });
             File.WriteAllText(Path.Combine(m_user, "Menu.cdt"), "menu");
-            WaitFor(() => Titles(search).Length == 2);
-            Assert.Equal(new[] { "Menu.cdt", "Sale.cdt" }, Titles(search).OrderBy(t => t));
+            WaitForUris(search, sale, Path.Combine(m_user, "Menu.cdt"));
         }
 
         [Fact]

@@ -70,13 +70,35 @@ namespace Providers.Tests
 
         public static string[] Titles(ISearch search)
         {
+            return Snapshot(search).Select(result => result.Title).ToArray();
+        }
+
+        public static string[] Uris(ISearch search)
+        {
+            return Snapshot(search).Select(result => result.URI).OrderBy(uri => uri).ToArray();
+        }
+
+        /// <summary>
+        /// Waits until the search's results are these URIs, in any order.
+        /// </summary>
+        public static void WaitForUris(ISearch search, params string[] uris)
+        {
+            WaitFor(() => Uris(search).SequenceEqual(uris.OrderBy(uri => uri)));
+            Assert.Equal(uris.OrderBy(uri => uri), Uris(search));
+        }
+
+        /// <summary>
+        /// The results as they are now; a search may be changing them on another thread.
+        /// </summary>
+        private static ISearchResultViewModel[] Snapshot(ISearch search)
+        {
             try
             {
-                return search.Results.Select(result => result.Title).ToArray();
+                return search.Results.ToArray();
             }
             catch (Exception)
             {
-                return new string[0];
+                return new ISearchResultViewModel[0];
             }
         }
     }
