@@ -33,12 +33,9 @@ namespace Providers.Tests
             Assert.Equal(0, search.Progress);
         }
 
-        private static string[] Run(ISearch search, string keywords)
+        private static string[] RunSorted(ISearch search, string keywords)
         {
-            search.Keywords = keywords;
-            search.StartSearch(true);
-            WaitFor(() => !search.Running);
-            return search.Results.Select(result => result.Title).OrderBy(title => title).ToArray();
+            return Run(search, keywords).OrderBy(title => title).ToArray();
         }
 
         [Fact]
@@ -53,26 +50,26 @@ namespace Providers.Tests
             SearchProviders.Instance.LocalSearchProvider = provider;
 
             ITemplateSearch search = (ITemplateSearch)provider.NewSearch(new FileSystemFolder(folder));
-            Assert.Equal(new[] { "Beach.jpg", "Birthday Card.cdt" }, Run(search, "*.*"));
+            Assert.Equal(new[] { "Beach.jpg", "Birthday Card.cdt" }, RunSorted(search, "*.*"));
             search.IncludeFolders = true;
-            Assert.Equal(new[] { "Beach.jpg", "Birthday Card.cdt", "Sub" }, Run(search, "*"));
-            Assert.Equal(new[] { "Birthday Card.cdt" }, Run(search, "card BIRTH"));
+            Assert.Equal(new[] { "Beach.jpg", "Birthday Card.cdt", "Sub" }, RunSorted(search, "*"));
+            Assert.Equal(new[] { "Birthday Card.cdt" }, RunSorted(search, "card BIRTH"));
 
             search.IncludeFolders = false;
             search.Recursive = true;
             search.AssetFilterList = new List<AssetType> { AssetType.Template };
-            Assert.Equal(new[] { "Birthday Card.cdt", "Sale Flyer.cdt" }, Run(search, "*.*"));
+            Assert.Equal(new[] { "Birthday Card.cdt", "Sale Flyer.cdt" }, RunSorted(search, "*.*"));
             search.MaxNumResultsToGet = 1;
-            Assert.Single(Run(search, "*.*"));
+            Assert.Single(RunSorted(search, "*.*"));
             search.MaxNumResultsToGet = 0;
             search.TemplateIndustry = "Retail";
             search.SubTypeFilterList = new List<string> { "Greeting" };
-            Assert.Equal(new[] { "Birthday Card.cdt" }, Run(search, "*.*"));
+            Assert.Equal(new[] { "Birthday Card.cdt" }, RunSorted(search, "*.*"));
 
             ISearch library = provider.NewSearch(null);
             library.MultipleSearchFolders = new List<ISearchFolder> { new FileSystemFolder(Path.Combine(folder, "Sub")) };
-            Assert.Equal(new[] { "Sale Flyer.cdt" }, Run(library, "*.*"));
-            Assert.Equal(new[] { "Beach.jpg", "Birthday Card.cdt" }, Run(provider.NewSearch(null), "*.*"));
+            Assert.Equal(new[] { "Sale Flyer.cdt" }, RunSorted(library, "*.*"));
+            Assert.Equal(new[] { "Beach.jpg", "Birthday Card.cdt" }, RunSorted(provider.NewSearch(null), "*.*"));
         }
     }
 }

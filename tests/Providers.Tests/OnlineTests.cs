@@ -154,27 +154,20 @@ namespace Providers.Tests
         {
             CyrofenContentSearchProvider online = m_service.NewProvider();
             ISearch templates = online.NewSearch(online.Items.First(item => item.Title == "Templates") as WebItemFolder);
-            Func<ISearch, string, string[]> run = (search, keywords) =>
-            {
-                search.Keywords = keywords;
-                search.StartSearch(true);
-                WaitFor(() => !search.Running);
-                return search.Results.Select(result => result.Title).ToArray();
-            };
-            Assert.Equal(new[] { "Sale Flyer" }, run(templates, "*.*"));
+            Assert.Equal(new[] { "Sale Flyer" }, Run(templates, "*.*"));
             templates.Recursive = true;
             templates.SortOrder = new SortSearchResultsByTitle();
-            Assert.Equal(new[] { "Birthday Card", "Sale Flyer", "Wedding Card" }, run(templates, "*.*"));
-            Assert.Equal(new[] { "Wedding Card" }, run(templates, "wed card"));
+            Assert.Equal(new[] { "Birthday Card", "Sale Flyer", "Wedding Card" }, Run(templates, "*.*"));
+            Assert.Equal(new[] { "Wedding Card" }, Run(templates, "wed card"));
 
             ISearch all = online.NewSearch(null);
-            Assert.DoesNotContain("Beach", run(all, "*.*"));
+            Assert.DoesNotContain("Beach", Run(all, "*.*"));
             all.IncludeNonBrowsable = true;
             all.IncludeFolders = true;
-            Assert.Equal(6, run(all, "*.*").Length);
+            Assert.Equal(6, Run(all, "*.*").Length);
 
             online.IsAvailable = false;
-            Assert.Empty(run(all, "*.*"));
+            Assert.Empty(Run(all, "*.*"));
             Assert.Equal(100, all.Progress);
         }
     }

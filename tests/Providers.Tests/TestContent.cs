@@ -68,6 +68,17 @@ namespace Providers.Tests
                 Thread.Sleep(20);
         }
 
+        /// <summary>
+        /// Runs the search to its end and gives the titles it found, in its order.
+        /// </summary>
+        public static string[] Run(ISearch search, string keywords)
+        {
+            search.Keywords = keywords;
+            search.StartSearch(true);
+            WaitFor(() => !search.Running);
+            return Titles(search);
+        }
+
         public static string[] Titles(ISearch search)
         {
             return Snapshot(search).Select(result => result.Title).ToArray();
