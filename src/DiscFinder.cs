@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Management;
 using System.Runtime.CompilerServices;
+using System.Threading;
 
 namespace Providers
 {
@@ -13,6 +14,7 @@ namespace Providers
     public class DiscFinder : INotifyPropertyChanged
     {
         private string m_strDiscLabel       = null;
+        private static int m_NumInstances   = 0;
         
         /// <summary>
         /// Initializes a new instance of the <see cref="DiscFinder"/> class, 
@@ -20,6 +22,7 @@ namespace Providers
         /// </summary>
         public DiscFinder()
         {
+            Interlocked.Increment(ref m_NumInstances);
             // Drives are listed before the watcher is built, because the watcher's query is made
             // from this list and is skipped when the list is empty.
             DiscoverCDDrives();
@@ -31,9 +34,9 @@ namespace Providers
         /// </summary>
         ~DiscFinder()
         {
-            // A finalizer runs on the finalizer thread and the watcher is static, so collecting
-            // one instance stops the watcher for every other DiscFinder too.
-            if (EventWatcher != null)
+            // A finalizer runs on the finalizer thread and the watcher is static and shared, so it
+            // is stopped only when the last DiscFinder is collected.
+            if (Interlocked.Decrement(ref m_NumInstances) == 0 && EventWatcher != null)
             {
                 EventWatcher.Stop();
                 EventWatcher = null;
@@ -189,8 +192,10 @@ namespace Providers
         public string           DiscPath            { get; private set; }
 
         /// <summary>
-        /// Locates the disc.
+        /// Locates the disc. Runs one call at a time, since the WMI thread and the DiscLabel setter
+        /// may call it together.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void LocateDisc()
         {
             if (DiscLabel == null)

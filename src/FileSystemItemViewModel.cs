@@ -64,12 +64,11 @@ namespace Providers {
         public override bool IsBorderVisible {
             get {
                 string fileName = TargetPath;
-                // Assumes a file model; a folder model fails this cast and the next line throws on
-                // null.
+                // A folder model fails this cast and has no placeholder thumbnail flags.
                 var model = Model as FileSystemItem;
                 // Placeholder thumbnails always get a border; icons and fonts never get one around
                 // their composite preview.
-                return (model.ShowingNoImageThumb || model.ShowingEmptyThumb) ||
+                return (model != null && (model.ShowingNoImageThumb || model.ShowingEmptyThumb)) ||
                     (IsCompositeAvailable && string.Compare(Path.GetExtension(fileName), ".ico", true) != 0 &&
                      string.Compare(Path.GetExtension(fileName), ".otf", true) != 0 &&
                      string.Compare(Path.GetExtension(fileName), ".ttf", true) != 0);
@@ -104,17 +103,18 @@ namespace Providers {
 
         public bool IsPathAvailable {
             get {
+                string path = TargetPath;
                 // A bare UNC server root such as \\server has no further separator and counts as
                 // available without touching the network.
-                if (Model.URI.StartsWith(@"\\") &&
-                    (Model.URI.IndexOf(@"\", 2) == -1))
+                if (path.StartsWith(@"\\") &&
+                    (path.IndexOf(@"\", 2) == -1))
                     return true;
-                string root = Directory.GetDirectoryRoot(Model.URI);
+                string root = Directory.GetDirectoryRoot(path);
                 // A drive root counts as available without further checks.
-                if (root == Model.URI)
+                if (root == path)
                     return true;
-                return Directory.Exists(root) && ((File.Exists(Model.URI)) ||
-                                                  (Directory.Exists(Model.URI)));
+                return Directory.Exists(root) && ((File.Exists(path)) ||
+                                                  (Directory.Exists(path)));
             }
         }
 

@@ -291,20 +291,25 @@ namespace Providers
                 // online lists are non-empty.
                 if (CyrofenContentProvider.IsAvailable && templateTypeList.Count > 0 && templateIndustryList.Count > 0)
                 {
-                    foreach (string templateType in templateTypeList)
+                    // The constructor's thread and an availability change may merge at the same
+                    // time, so one merge runs at a time.
+                    lock (m_TemplateTypes)
                     {
-                        // Exact, case-sensitive match. Entries that differ only in case are both
-                        // kept.
-                        if (m_TemplateTypes.FindIndex(val => val == templateType) == -1)
+                        foreach (string templateType in templateTypeList)
                         {
-                            m_TemplateTypes.Add(templateType);
+                            // Exact, case-sensitive match. Entries that differ only in case are both
+                            // kept.
+                            if (m_TemplateTypes.FindIndex(val => val == templateType) == -1)
+                            {
+                                m_TemplateTypes.Add(templateType);
+                            }
                         }
-                    }
-                    foreach (string templateIndustry in templateIndustryList)
-                    {
-                        if (m_TemplateIndustries.FindIndex(val => val == templateIndustry) == -1)
+                        foreach (string templateIndustry in templateIndustryList)
                         {
-                            m_TemplateIndustries.Add(templateIndustry);
+                            if (m_TemplateIndustries.FindIndex(val => val == templateIndustry) == -1)
+                            {
+                                m_TemplateIndustries.Add(templateIndustry);
+                            }
                         }
                     }
                 }

@@ -182,8 +182,8 @@ namespace Providers
                     GetLocalSearchResults();
                     GetOnlineSearchResults();
 
-                    // Sorting is only done here when neither worker is running. Otherwise items
-                    // keep arriving and would need sorting again.
+                    // Sorting is done here only when neither worker is running. Otherwise items
+                    // keep arriving, and UpdateProgress sorts once both are done.
                     if (m_bSortRequired && !CancellationPending &&
                         (!m_Provider.LocalSearch.Running) &&
                         (m_Provider.OnlineSearch == null || (!m_Provider.OnlineSearch.Running)))
@@ -521,7 +521,12 @@ namespace Providers
                             return;
                         foreach (ISearchResultViewModel item in listToProcessByTask)
                         {
-                            AddResult(item);
+                            // A failed item does not lose the rest of the batch.
+                            try
+                            {
+                                AddResult(item);
+                            }
+                            catch (Exception ) { }
                         }
                         UpdateProgress();
                     }
@@ -562,6 +567,17 @@ namespace Providers
                     Progress = (online + m_Provider.LocalSearch.Progress) / 2;
                 }
             }
+
+            // Once both workers are done the results are sorted; a batch added later sorts them
+            // again when it updates the progress.
+            if (Progress == 100 && m_bSortRequired && !CancellationPending)
+            {
+                lock (m_ModifyingResultsLock)
+                {
+                    Results.Sort(m_SortComparer);
+                    m_bSortRequired = false;
+                }
+            }
         }
 
         /// <summary>
@@ -598,9 +614,12 @@ namespace Providers
 
             //Check if we already have this item - if so, return
             //Windows file system does not respect case or UNC formatting in URI in FindSame() - CompareUri() can be used on individual items if needed
-            if (Results.FindIndex(existingItem => (existingItem != null) && (existingItem.URI == result.URI)) != -1)
+            lock (m_ModifyingResultsLock)
             {
-                return;
+                if (Results.FindIndex(existingItem => (existingItem != null) && (existingItem.URI == result.URI)) != -1)
+                {
+                    return;
+                }
             }
 
             // A result with no cached metadata is never shown, because the format version and
@@ -627,7 +646,8 @@ namespace Providers
             if (!m_bMyTemplates)
             {
                 //check the filters pertaining to the filtering
-                bool bTemplateIndustrySearch = TemplateIndustry != null && TemplateIndustry != "";
+                // As in InitSearch, a non-empty type takes priority over the industry.
+                bool bTemplateIndustrySearch = TemplateType == null || TemplateType == "";
 
                 //Filter by industry if the Template the Industry is the one that is we are interested in
                 if (bTemplateIndustrySearch && foundTemplateMetaData.Template_Industry != TemplateIndustry)
@@ -711,8 +731,8 @@ namespace Providers
 
 
                 Results.Add(result);
-                // The list is only sorted in Start, once both workers are idle. Items added later
-                // by background tasks remain unsorted until the next Start.
+                // The list is sorted in Start when both workers are idle, else in UpdateProgress
+                // once they are done.
                 m_bSortRequired = true;
             }
         }

@@ -243,26 +243,33 @@ namespace Providers
                             Microsoft.Win32.RegistryKey mediaKey = key.OpenSubKey(sSubKey);
                             if (mediaKey != null)
                             {
-                                string sVolumeName = (string)mediaKey.GetValue(sVolLabelKey);
-                                // If the Path value is missing, the cast yields null and TrimEnd
-                                // throws, so the whole subkey is skipped by the inner catch,
-                                // including the special case below. Trailing backslashes are
-                                // removed, so "D:\" is stored as "D:".
-                                string sVolumePath = ((string)mediaKey.GetValue(sedSVolPathKey)).TrimEnd(new char[] { '\\' });
-                                // The first subkey seen for a volume label wins; later duplicates
-                                // are ignored.
-                                if (sVolumeName != null && sVolumePath != null
-                                    && !KeyMap.ContainsKey(sVolumeName))
+                                // The key is closed even when reading it throws.
+                                try
                                 {
-                                    KeyMap.Add(sVolumeName, sVolumePath);
+                                    string sVolumeName = (string)mediaKey.GetValue(sVolLabelKey);
+                                    // If the Path value is missing, the cast yields null and TrimEnd
+                                    // throws, so the whole subkey is skipped by the inner catch,
+                                    // including the special case below. Trailing backslashes are
+                                    // removed, so "D:\" is stored as "D:".
+                                    string sVolumePath = ((string)mediaKey.GetValue(sedSVolPathKey)).TrimEnd(new char[] { '\\' });
+                                    // The first subkey seen for a volume label wins; later duplicates
+                                    // are ignored.
+                                    if (sVolumeName != null && sVolumePath != null
+                                        && !KeyMap.ContainsKey(sVolumeName))
+                                    {
+                                        KeyMap.Add(sVolumeName, sVolumePath);
+                                    }
+                                    // add special case - "Cyrofen Content" Volume Label is not reported correctly on some machines
+                                    else if (string.Compare(sSubKey, sedStArtStr, true) == 0
+                                            && !KeyMap.ContainsKey(sedStArtStr))
+                                    {
+                                        KeyMap.Add(sedStArtStr, sVolumePath);
+                                    }
                                 }
-                                // add special case - "Cyrofen Content" Volume Label is not reported correctly on some machines
-                                else if (string.Compare(sSubKey, sedStArtStr, true) == 0
-                                        && !KeyMap.ContainsKey(sedStArtStr))
+                                finally
                                 {
-                                    KeyMap.Add(sedStArtStr, sVolumePath);
+                                    mediaKey.Close();
                                 }
-                                mediaKey.Close();
                             }
                         }
                         catch

@@ -161,10 +161,12 @@ namespace Providers.Helpers
                     fonts.Close();
                 }
 
-                PrivateFontCollection fontCollection = new PrivateFontCollection();
-                fontCollection.AddFontFile(fontPath);
-                // Only the first family of a collection file is used.
-                return fontCollection.Families[0].Name;
+                using (PrivateFontCollection fontCollection = new PrivateFontCollection())
+                {
+                    fontCollection.AddFontFile(fontPath);
+                    // Only the first family of a collection file is used.
+                    return fontCollection.Families[0].Name;
+                }
             }
             catch (Exception) { }
 
@@ -493,13 +495,14 @@ namespace Providers.Helpers
                         // single-threaded apartment, which thread-pool and other MTA threads do
                         // not provide.
                         thread.SetApartmentState(ApartmentState.STA);
-                        thread.Start();
 
-                        // Show an empty thumbnail until the STA thread has finished.
+                        // Show an empty thumbnail until the STA thread has finished. It is stored
+                        // before the thread starts, so it cannot overwrite the thread's thumbnail.
                         m_Thumbnail = new BitmapImage(new Uri("pack://application:,,,/Providers;component/EmptyThumb.png", UriKind.Absolute));
                         // The placeholder is frozen so the binding can read it while the STA
                         // thread replaces it.
                         m_Thumbnail.Freeze();
+                        thread.Start();
                     }
                 }
 
@@ -576,12 +579,17 @@ namespace Providers.Helpers
                 if (returnSource == null && Path.GetDirectoryName(_path) == kSystemFontFolder)
                 {
                     string tempPath = Path.Combine(Path.GetTempPath(), Path.GetFileName(_path));
-                    // The copy throws when a file of that name is already in the temp folder; the
-                    // caller's catch then gives up on the thumbnail.
-                    File.Copy(_path, tempPath);
-                    returnSource = Shell.GetThumbnailFromIShellItemImageFactory(tempPath, (int)options);
-                    // The temp copy is left behind when the thumbnail call throws.
-                    File.Delete(tempPath);
+                    // A copy left in the temp folder is overwritten.
+                    File.Copy(_path, tempPath, true);
+                    try
+                    {
+                        returnSource = Shell.GetThumbnailFromIShellItemImageFactory(tempPath, (int)options);
+                    }
+                    finally
+                    {
+                        // The temp copy is removed even when the thumbnail call throws.
+                        File.Delete(tempPath);
+                    }
                 }
 
                 // Then fallback to an old method.
@@ -682,8 +690,9 @@ namespace Providers.Helpers
         public void ReadXml(System.Xml.XmlReader reader)
         {
             _path = reader.GetAttribute("path");
-            // Skip moves past the whole element so the reader is left on the next sibling; only
-            // the path is restored, and the title stays unloaded.
+            // Only the path is stored, so the title is loaded from it as the constructors do.
+            LoadTitle();
+            // Skip moves past the whole element so the reader is left on the next sibling.
             reader.Skip();
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Microsoft.Win32;
 using Xunit;
 using static Providers.Tests.TestContent;
@@ -38,6 +39,17 @@ namespace Providers.Tests
             Assert.Equal(cdrom, finder.DiscPath);
 
             finder.DiscLabel = "Missing";
+            Assert.Null(finder.DiscPath);
+
+            // A finder that listens to nothing and is collected leaves the others their events.
+            finder.DiscLabel = "Cyrofen Content";
+            Thread unused = new Thread(() => new DiscFinder());
+            unused.Start();
+            unused.Join();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            File.WriteAllText(disks, drives(""));
+            WaitFor(() => finder.DiscPath == null);
             Assert.Null(finder.DiscPath);
         }
 

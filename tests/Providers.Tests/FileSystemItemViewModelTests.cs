@@ -83,6 +83,7 @@ namespace Providers.Tests
             Assert.True(present.IsPathAvailable && present.CanNavigateTo && present.IsDraggable);
             Assert.IsType<FileSystemFolder>(folder.Model);
             Assert.True(folder.IsPathAvailable && folder.CanNavigateTo && folder.IsDraggable);
+            Assert.False(folder.IsBorderVisible);
             Assert.False(missing.IsPathAvailable || missing.CanNavigateTo || missing.IsDraggable);
             Assert.True(new FileSystemItemViewModel(Path.GetPathRoot(m_folder)).IsPathAvailable);
         }
@@ -95,8 +96,8 @@ namespace Providers.Tests
             FileSystemItemViewModel broken = new FileSystemItemViewModel(Shortcut("Gone.LNK", Path.Combine(m_folder, "gone.cdt")));
 
             Assert.Equal(target, link.ShortCutTargetPath);
-            Assert.True(link.CanNavigateTo && link.IsDraggable);
-            Assert.False(broken.CanNavigateTo || broken.IsDraggable);
+            Assert.True(link.IsPathAvailable && link.CanNavigateTo && link.IsDraggable);
+            Assert.False(broken.IsPathAvailable || broken.CanNavigateTo || broken.IsDraggable);
             Assert.Null(new FileSystemItemViewModel(target).ShortCutTargetPath);
         }
     }

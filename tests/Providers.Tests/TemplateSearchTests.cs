@@ -20,6 +20,7 @@ namespace Providers.Tests
             {
                 { "Cards/Birthday.cdt", Template("Cards", "Retail") },
                 { "Cards/Future.cdt", Template("Cards", "Retail", 13) },
+                { "Cards/Congrats.cdt", Template("Cards", "Food") },
                 { "Flyers/Sale.cdt", Template("Flyers", "Retail") },
             });
             Write(m_user, new Dictionary<string, CachedMetaData>
@@ -55,12 +56,11 @@ namespace Providers.Tests
         public void SearchByTypeFiltersDeduplicatesAndSortsOnceDone()
         {
             ITemplateSearch search = Search("Cards", null);
-            WaitForUris(search, Path.Combine(m_user, "Anniversary.cdt"), Path.Combine(m_user, "Birthday.cdt"));
-            WaitFor(() => search.Progress == 100);
-
-            search.StartSearch(true);
-            WaitFor(() => !search.Running);
-            Assert.Equal(new[] { "Anniversary.cdt", "Birthday.cdt" }, Titles(search));
+            WaitForUris(search, Path.Combine(m_user, "Anniversary.cdt"), Path.Combine(m_user, "Birthday.cdt"),
+                Path.Combine(m_installed, "Cards", "Congrats.cdt"));
+            string[] sorted = { "Anniversary.cdt", "Birthday.cdt", "Congrats.cdt" };
+            WaitFor(() => Titles(search).SequenceEqual(sorted));
+            Assert.Equal(sorted, Titles(search));
         }
 
         [Fact]
@@ -68,6 +68,10 @@ namespace Providers.Tests
         {
             ITemplateSearch search = Search(null, "Retail");
             WaitForUris(search, Path.Combine(m_user, "Birthday.cdt"), Path.Combine(m_installed, "Flyers", "Sale.cdt"));
+
+            // With both set, the type wins, as in the category check.
+            ITemplateSearch both = Search("Flyers", "Food");
+            WaitForUris(both, Path.Combine(m_installed, "Flyers", "Sale.cdt"));
 
             ITemplateSearch mine = Search(MyTemplates, null);
             WaitForUris(mine, Path.Combine(m_user, "Anniversary.cdt"), Path.Combine(m_user, "Birthday.cdt"));
