@@ -227,8 +227,8 @@ namespace Providers
             {
                 string sKey = @"SOFTWARE\Cyrofen\Media";
                 string sVolLabelKey = @"VolumeLabel";
-                string sedSVolPathKey = @"Path";
-                string sedStArtStr = @"Cyrofen Content";
+                string sVolPathKey = @"Path";
+                string sContentVolLabel = @"Cyrofen Content";
                 // The key is opened read-only. If it is missing or unreadable, KeyMap stays empty
                 // rather than the type failing to initialise.
                 Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(sKey);
@@ -251,7 +251,7 @@ namespace Providers
                                     // throws, so the whole subkey is skipped by the inner catch,
                                     // including the special case below. Trailing backslashes are
                                     // removed, so "D:\" is stored as "D:".
-                                    string sVolumePath = ((string)mediaKey.GetValue(sedSVolPathKey)).TrimEnd(new char[] { '\\' });
+                                    string sVolumePath = ((string)mediaKey.GetValue(sVolPathKey)).TrimEnd(new char[] { '\\' });
                                     // The first subkey seen for a volume label wins; later duplicates
                                     // are ignored.
                                     if (sVolumeName != null && sVolumePath != null
@@ -260,10 +260,10 @@ namespace Providers
                                         KeyMap.Add(sVolumeName, sVolumePath);
                                     }
                                     // add special case - "Cyrofen Content" Volume Label is not reported correctly on some machines
-                                    else if (string.Compare(sSubKey, sedStArtStr, true) == 0
-                                            && !KeyMap.ContainsKey(sedStArtStr))
+                                    else if (string.Compare(sSubKey, sContentVolLabel, true) == 0
+                                            && !KeyMap.ContainsKey(sContentVolLabel))
                                     {
-                                        KeyMap.Add(sedStArtStr, sVolumePath);
+                                        KeyMap.Add(sContentVolLabel, sVolumePath);
                                     }
                                 }
                                 finally
