@@ -293,7 +293,7 @@ namespace Providers
                     foreach (ISearchResultViewModel newItem in e.NewItems)
                         newItems.Add(newItem);
 
-                    SendOrPostCallback d = delegate(object param)
+                    SendOrPostCallback addNewItems = delegate(object param)
                                            {
                                                foreach (ISearchResultViewModel newItem in newItems)
                                                {
@@ -311,7 +311,7 @@ namespace Providers
                                            };
 
                     //reports changes to controls by the following calls at once
-                    UIThread.BeginInvoke(DispatcherPriority.ApplicationIdle, d, null);
+                    UIThread.BeginInvoke(DispatcherPriority.ApplicationIdle, addNewItems, null);
                 }
 
             }

@@ -701,17 +701,17 @@ namespace Providers
                         // list is kept over a new item that is not a FileSystemItemViewModel. When
                         // both are FileSystemItemViewModel, the newer last-write time wins, and
                         // the existing item wins a tie.
-                        bool bCurResultIsOnline = result is FileSystemItemViewModel;
-                        bool bAddedResultIsOnline = Results[index] is FileSystemItemViewModel;
+                        bool bCurResultIsLocal = result is FileSystemItemViewModel;
+                        bool bAddedResultIsLocal = Results[index] is FileSystemItemViewModel;
 
-                        if (bAddedResultIsOnline && !bCurResultIsOnline)
+                        if (bAddedResultIsLocal && !bCurResultIsLocal)
                         {
                             return; // the file system item already added is kept
                         }
-                        else if (bCurResultIsOnline == bAddedResultIsOnline)
+                        else if (bCurResultIsLocal == bAddedResultIsLocal)
                         {
                             // both offline or both online
-                            if ((bCurResultIsOnline) && (IO.File.GetLastWriteTime(Results[index].URI) >= IO.File.GetLastWriteTime(result.URI)))
+                            if ((bCurResultIsLocal) && (IO.File.GetLastWriteTime(Results[index].URI) >= IO.File.GetLastWriteTime(result.URI)))
                             {
                                 return; // silly, but this is what they do in the smart gallery
                             }
