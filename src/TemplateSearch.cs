@@ -296,7 +296,7 @@ namespace Providers
                     m_Provider.OnlineSearch.TemplateType = null; //Online search dialog box has no support of template filters, they are handle separate synchronously
                     m_Provider.OnlineSearch.TemplateIndustry = null; //Online search dialog box has no support of template filters, they are handle separate
 
-                    ((ISearch)m_Provider.OnlineSearch).StartSearch(true);
+                    m_Provider.OnlineSearch.StartSearch(true);
                 }
             }
         }
@@ -329,7 +329,7 @@ namespace Providers
                     m_Provider.LocalSearch.TemplateIndustry = null; //handled by this class - so don't let others process the filtering
                     m_Provider.LocalSearch.ListenForChanges(true); // make sure My Templates always has updated results
 
-                    ((ISearch)m_Provider.LocalSearch).StartSearch(true);
+                    m_Provider.LocalSearch.StartSearch(true);
                 }
             }
         }

@@ -627,7 +627,7 @@ namespace Providers.Helpers
             {
                 // SHIL_JUMBO exists only from version 6 on, so older systems get the extra-large
                 // list.
-                Shell32.SHIL shilResult = (Shell32.SHIL)(Environment.OSVersion.Version.Major >= 6 ? Shell32.SHIL.SHIL_JUMBO : Shell32.SHIL.SHIL_EXTRALARGE);
+                Shell32.SHIL shilResult = Environment.OSVersion.Version.Major >= 6 ? Shell32.SHIL.SHIL_JUMBO : Shell32.SHIL.SHIL_EXTRALARGE;
                 int iIcon = ShellUtils.GetFolderIconIndex(_path);
                 returnSource = ShellUtils.GetFolderIcon(iIcon, shilResult);
             }
@@ -669,7 +669,7 @@ namespace Providers.Helpers
         public ImageSource LoadRootUNCThumb()
         {
             int iIcon = ShellUtils.GetFolderIconIndex(CSIDL.CSIDL_DRIVES);
-            return ShellUtils.GetFolderIcon(iIcon, (Shell32.SHIL)(Environment.OSVersion.Version.Major >= 6 ? Shell32.SHIL.SHIL_JUMBO :  Shell32.SHIL.SHIL_EXTRALARGE));
+            return ShellUtils.GetFolderIcon(iIcon, Environment.OSVersion.Version.Major >= 6 ? Shell32.SHIL.SHIL_JUMBO :  Shell32.SHIL.SHIL_EXTRALARGE);
         }
 
         #region IXmlSerializable Members
