@@ -281,8 +281,7 @@ namespace Providers
         {
             if (PropertyChanged != null)
             {
-                PropertyChangedEventArgs pcea = new PropertyChangedEventArgs(info);
-                PropertyChanged(this, pcea);
+                PropertyChanged(this, new PropertyChangedEventArgs(info));
             }
         }
 

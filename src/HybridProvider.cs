@@ -34,8 +34,7 @@ namespace Providers
         {
             get
             {
-                Guid id = new Guid("29583fb0-d435-485a-857b-0f1138ddce6c");
-                return id;
+                return new Guid("29583fb0-d435-485a-857b-0f1138ddce6c");
             }
         }
 

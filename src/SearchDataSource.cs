@@ -27,8 +27,7 @@ namespace Providers
             {
                 // The name must match a bound property exactly, for example "Thumbnail", or
                 // bindings will not refresh.
-                PropertyChangedEventArgs pcea = new PropertyChangedEventArgs(info);
-                PropertyChanged(this, pcea);
+                PropertyChanged(this, new PropertyChangedEventArgs(info));
             }
         }
     }

@@ -6,8 +6,7 @@ namespace Providers
         public int Compare(ISearchResultViewModel item1, ISearchResultViewModel item2)
         {
             // Case-insensitive title order; the shown code does nothing of its own for null items.
-            var result = string.Compare(item1.Title,item2.Title, true);
-            return result;
+            return string.Compare(item1.Title,item2.Title, true);
         }
     }
 }

@@ -386,7 +386,7 @@ namespace Providers.Helpers
                 string extension = Path.GetExtension(_path);
                 // Compared case-insensitively; files with other extensions show only a thumbnail
                 // and no border to begin with.
-                bool retVal = 
+                return
                     0 == string.Compare(extension, ".jpg", true) ||
                     0 == string.Compare(extension, ".png", true) ||
                     0 == string.Compare(extension, ".bmp", true) ||
@@ -399,7 +399,6 @@ namespace Providers.Helpers
                     0 == string.Compare(extension, ".cmx", true) ||
                     0 == string.Compare(extension, ".des", true) ||
                     0 == string.Compare(extension, ".cpt", true);
-                return retVal;
             }
         }
 
