@@ -5,7 +5,7 @@ namespace Providers
     {
         public int Compare(ISearchResultViewModel item1, ISearchResultViewModel item2)
         {
-            // Case-insensitive title order; the shown code does nothing of its own for null items.
+            // Case-insensitive title order; null items are not handled here.
             return string.Compare(item1.Title,item2.Title, true);
         }
     }
