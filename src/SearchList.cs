@@ -24,9 +24,57 @@ namespace Providers
         /// </summary>
         public void Sort(IComparer<T> comparer)
         {
-            ((List<T>)Items).Sort(comparer);
-            OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            lock (this)
+            {
+                ((List<T>)Items).Sort(comparer);
+                OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            }
+        }
+
+        /// <summary>
+        /// Enumerates a copy taken under the list's own lock, so a foreach may run while a worker
+        /// thread changes the list.
+        /// </summary>
+        public new IEnumerator<T> GetEnumerator()
+        {
+            lock (this)
+            {
+                return new List<T>(Items).GetEnumerator();
+            }
+        }
+
+        /// <summary>
+        /// Adds under the list's own lock.
+        /// </summary>
+        protected override void InsertItem(int index, T item)
+        {
+            lock (this)
+            {
+                base.InsertItem(index, item);
+            }
+        }
+
+        /// <summary>
+        /// Removes under the list's own lock.
+        /// </summary>
+        protected override void RemoveItem(int index)
+        {
+            lock (this)
+            {
+                base.RemoveItem(index);
+            }
+        }
+
+        /// <summary>
+        /// Clears under the list's own lock.
+        /// </summary>
+        protected override void ClearItems()
+        {
+            lock (this)
+            {
+                base.ClearItems();
+            }
         }
     }
 }

@@ -99,6 +99,15 @@ namespace Providers.Tests
         }
 
         [Fact]
+        public void SearchListCanBeReadWhileItIsFilled()
+        {
+            SearchList<string> list = new SearchList<string> { "a" };
+            foreach (string item in list)
+                list.Add(item + "b");
+            Assert.Equal(new[] { "a", "ab" }, list);
+        }
+
+        [Fact]
         public void CachedMetaDataOfLocalPath()
         {
             Assert.Equal("Food", m_provider.GetCachedMetaData(Path.Combine(m_user, "Anniversary.cdt")).Template_Industry);
